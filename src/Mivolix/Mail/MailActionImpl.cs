@@ -545,7 +545,7 @@ namespace Mivolix.Mail
         public void WriteXml(System.Xml.XmlWriter writer)
         {
             // バージョン
-            writer.WriteElementString("Version", Defines.ACTION_DEFAULT_NAME);
+            writer.WriteElementString("Version", "1000");
             // 名称
             writer.WriteElementString("Name",
                 this.Name);
