@@ -167,7 +167,7 @@ namespace Mivolix.Mail
                             FileMode.Open, FileAccess.Read);
                         files.Add(fs);
                         Attachment at = new Attachment(fs,
-                            MediaTypeNames.Application.Octet);
+                            new ContentType(MediaTypeNames.Application.Octet));
                         ContentDisposition disp = at.ContentDisposition;
                         // The file name is sent as an RFC 2047 encoded word, so non-ASCII names
                         // survive, e.g. "=?utf-8?B?...?=" when no encoding was chosen.
