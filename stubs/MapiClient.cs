@@ -67,8 +67,7 @@ namespace Mivolix.Mail
             sb.AppendLine("Dialog: " + showDialog);
             sb.AppendLine();
             sb.Append(this.Contents);
-            File.WriteAllText(Path.Combine(folder, Guid.NewGuid().ToString("N") + ".txt"),
-                sb.ToString(), Encoding.UTF8);
+            File.WriteAllText(Path.Combine(folder, Guid.NewGuid().ToString("N") + ".txt"), sb.ToString());
         }
 
         /// <summary>
