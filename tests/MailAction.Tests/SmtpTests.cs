@@ -67,6 +67,34 @@ namespace MailAction.Tests
             }
         }
 
+        [Theory]
+        [InlineData("ko-KR", "euc-kr", "안녕하세요")]
+        public void EightBitCharsetsSendTheBodyAsBase64(string cultureName, string charset, string body)
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentUICulture;
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo(cultureName);
+            try
+            {
+                using (SmtpServer server = new SmtpServer())
+                {
+                    MailActionImpl action = Helpers.NewAction();
+                    action.Body = body;
+                    action.Setting = server.Setting();
+
+                    action.DoAction();
+
+                    string message = server.SingleMessage();
+                    Assert.Contains("charset=" + charset + "\nContent-Transfer-Encoding: base64\n", message);
+                    Assert.Contains(Convert.ToBase64String(
+                        System.Text.Encoding.GetEncoding(charset).GetBytes(body)), message);
+                }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentUICulture = culture;
+            }
+        }
+
         [Fact]
         public void NoServerThrowsActionException()
         {

@@ -112,9 +112,10 @@ namespace Mivolix.Mail
 
             AlternateView myView = AlternateView.CreateAlternateViewFromString(
                 Content, encoding, MediaTypeNames.Text.Html);
-            // Seven-bit transfer fits iso-2022-jp, which is a 7-bit encoding; other multi-byte
-            // encodings produce 8-bit bytes.
-            myView.TransferEncoding = TransferEncoding.SevenBit;
+            // Seven-bit transfer fits iso-2022-jp (code page 50220), which is a 7-bit encoding;
+            // other multi-byte encodings produce 8-bit bytes, so they are sent as Base64.
+            myView.TransferEncoding = encoding.CodePage == 50220
+                ? TransferEncoding.SevenBit : TransferEncoding.Base64;
             message.AlternateViews.Add(myView);
         }
 
