@@ -69,6 +69,7 @@ namespace MailAction.Tests
 
         [Theory]
         [InlineData("ko-KR", "euc-kr", "안녕하세요")]
+        [InlineData("zh-TW", "big5", "報告書")]
         public void EightBitCharsetsSendTheBodyAsBase64(string cultureName, string charset, string body)
         {
             CultureInfo culture = Thread.CurrentThread.CurrentUICulture;

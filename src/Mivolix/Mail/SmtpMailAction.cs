@@ -77,7 +77,9 @@ namespace Mivolix.Mail
                 return Encoding.GetEncoding("EUC-KR");
             }
             if (string.Compare(twoModuleIsoName, "zh",
-                StringComparison.OrdinalIgnoreCase) == 0)
+                StringComparison.OrdinalIgnoreCase) == 0
+                && string.Compare(CultureInfo.CurrentUICulture.ThreeLetterWindowsLanguageName, "CHT",
+                StringComparison.OrdinalIgnoreCase) != 0)
             {
                 // 簡体字は、EUC-CN
                 return Encoding.GetEncoding("EUC-CN");
@@ -85,8 +87,8 @@ namespace Mivolix.Mail
 
             string ilo
                 = CultureInfo.CurrentUICulture.ThreeLetterWindowsLanguageName;
-            // Reached only when the two-letter name was not "zh", so these Windows names are
-            // checked only for cultures the zh test did not catch.
+            // Reached when the two-letter name was not "zh", or for Traditional Chinese (CHT),
+            // which the zh test leaves to the Big5 check below.
             if (string.Compare(ilo, "CHT",
                 StringComparison.OrdinalIgnoreCase) == 0)
             {
