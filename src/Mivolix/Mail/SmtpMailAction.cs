@@ -185,6 +185,7 @@ namespace Mivolix.Mail
                     {
                         f.Close();
                     }
+                    sc.Dispose();
                 }
             }
         }
