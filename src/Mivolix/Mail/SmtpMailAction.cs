@@ -62,21 +62,21 @@ namespace Mivolix.Mail
         Encoding GetEncoding()
         {
             // 日本語でメールを送信できるようにしています。
-            string twoModuleIsoName = 
+            string twoLetterIsoName = 
                 CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
-            if (string.Compare(twoModuleIsoName, "ja",
+            if (string.Compare(twoLetterIsoName, "ja",
                 StringComparison.OrdinalIgnoreCase) == 0)
             {
                 // 日本語は、iso-2022-jp
                 return Encoding.GetEncoding("iso-2022-jp");
             }
-            if (string.Compare(twoModuleIsoName, "ko",
+            if (string.Compare(twoLetterIsoName, "ko",
                 StringComparison.OrdinalIgnoreCase) == 0)
             {
                 // 韓国語は、EUC-KR
                 return Encoding.GetEncoding("EUC-KR");
             }
-            if (string.Compare(twoModuleIsoName, "zh",
+            if (string.Compare(twoLetterIsoName, "zh",
                 StringComparison.OrdinalIgnoreCase) == 0
                 && string.Compare(CultureInfo.CurrentUICulture.ThreeLetterWindowsLanguageName, "CHT",
                 StringComparison.OrdinalIgnoreCase) != 0)
@@ -85,16 +85,16 @@ namespace Mivolix.Mail
                 return Encoding.GetEncoding("EUC-CN");
             }
 
-            string ilo
+            string threeLetterWindowsName
                 = CultureInfo.CurrentUICulture.ThreeLetterWindowsLanguageName;
             // Reached when the two-letter name was not "zh", or for Traditional Chinese (CHT),
             // which the zh test leaves to the Big5 check below.
-            if (string.Compare(ilo, "CHT",
+            if (string.Compare(threeLetterWindowsName, "CHT",
                 StringComparison.OrdinalIgnoreCase) == 0)
             {
                 return Encoding.GetEncoding("Big5");
             }
-            if (string.Compare(ilo, "CHS",
+            if (string.Compare(threeLetterWindowsName, "CHS",
                 StringComparison.OrdinalIgnoreCase) == 0)
             {
                 return Encoding.GetEncoding("EUC-TW");
