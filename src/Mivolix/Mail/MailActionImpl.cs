@@ -32,7 +32,7 @@ namespace Mivolix.Mail
         bool _doNotGenerateException;
         Guid _id;
         string _name;
-        bool _useSendConfrim;
+        bool _useManualSending;
 
         #endregion
 
@@ -471,8 +471,8 @@ namespace Mivolix.Mail
 
         public bool UseManualSending
         {
-            get { return _useSendConfrim; }
-            set { _useSendConfrim = value; }
+            get { return _useManualSending; }
+            set { _useManualSending = value; }
         }
         #endregion
 
