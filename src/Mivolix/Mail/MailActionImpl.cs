@@ -1,5 +1,3 @@
-using System.Globalization;
-
 namespace Mivolix.Mail
 {
     using System;
@@ -147,7 +145,6 @@ namespace Mivolix.Mail
                 // or more asks the user.
                 if (totalFileSize / 1024 > _maxTotalFileSize)
                 {
-                    string message = "MailAction";
                     // A throwaway 1x1 topmost form is used as the message box owner so the
                     // question comes to the front even though the add-on has no window of its own.
                     using (Form dummyForm = new Form())
@@ -166,7 +163,7 @@ namespace Mivolix.Mail
                         // nothing is sent; Yes falls through and the send goes ahead.
                         if (MessageBox.Show(dummyForm, 
                             string.Format(Properties.Resources.MailAction_FileSizeOverErrorMessage, this._maxTotalFileSize),
-                            message, 
+                            "MailAction", 
                             MessageBoxButtons.YesNo, 
                             MessageBoxIcon.Question) != DialogResult.Yes)
                         {
@@ -231,9 +228,8 @@ namespace Mivolix.Mail
             }
             catch (Exception ex)
             {
-                string message
-                    = Properties.Resources.MailAction_SendingErrorMessage;
-                throw new ActionException(message, ex);
+                throw new ActionException(
+                    Properties.Resources.MailAction_SendingErrorMessage, ex);
             }
         }
 
@@ -293,9 +289,8 @@ namespace Mivolix.Mail
             }
             catch (Exception ex)
             {
-                string message
-                    = Properties.Resources.MailAction_SendingErrorMessage;
-                throw new ActionException(message, ex);
+                throw new ActionException(
+                    Properties.Resources.MailAction_SendingErrorMessage, ex);
             }
         }
 
@@ -364,9 +359,8 @@ namespace Mivolix.Mail
             }
             catch (Exception ex)
             {
-                string message
-                    = Properties.Resources.MailAction_SendingErrorMessage;
-                throw new ActionException(message, ex);
+                throw new ActionException(
+                    Properties.Resources.MailAction_SendingErrorMessage, ex);
             }
         }
 

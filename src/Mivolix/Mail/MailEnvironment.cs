@@ -23,8 +23,7 @@ namespace Mivolix.Mail
                 
                 Directory.CreateDirectory(p);
                 
-                string path = p + Path.DirectorySeparatorChar + "MailSettings.xml";
-                return path;
+                return p + Path.DirectorySeparatorChar + "MailSettings.xml";
             }
         }
     }

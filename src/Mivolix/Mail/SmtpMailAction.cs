@@ -143,7 +143,6 @@ namespace Mivolix.Mail
                 message.Subject = this.Title;
                 if (encoding != null)
                 {
-                    message.Subject = this.Title;
                     message.SubjectEncoding = encoding;
                 }
                 message.From = new MailAddress(this.FromAddress);
@@ -202,10 +201,9 @@ namespace Mivolix.Mail
             string encodeString = Convert.ToBase64String(encoding.GetBytes(str));
 
             // MIME文字列化
-            string result = string.Format(
+            return string.Format(
                 CultureInfo.InvariantCulture,
                 "=?{0}?B?{1}?=", encoding.BodyName, encodeString);
-            return result;
         }
     }
 }
